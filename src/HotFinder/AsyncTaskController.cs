@@ -1,0 +1,147 @@
+using System;
+using System.Diagnostics;
+using System.Collections.Generic;
+
+namespace HotFinder
+{
+	/// <summary>
+	/// Runs queued processes one at a time; the head of the queue is the running task until it
+	/// exits or fails to start.
+	/// </summary>
+	class AsyncTaskController
+	{
+		Object mLockObject = new Object();
+		Object mCommandCompletedEventLock = new Object();
+		
+		public event EventHandler<TaskExecutingEventArgs> TaskExecuting 
+		{
+			add 
+			{
+				lock (mLockObject) 
+				{ 
+					this.TaskExecutingEventHandler += value;
+				}
+			}
+			remove 
+			{
+				lock (mLockObject) 
+				{ 
+					this.TaskExecutingEventHandler -= value;
+				}
+			}
+		}
+		
+		protected EventHandler<TaskExecutingEventArgs> TaskExecutingEventHandler;
+		
+		protected virtual void OnTaskExecuting(Process proc) 
+		{
+			EventHandler<TaskExecutingEventArgs> handler = TaskExecutingEventHandler;
+			
+			if (handler != null) 
+			{
+				handler(this, new TaskExecutingEventArgs{ Task = proc });
+			}
+		}
+		
+		public event EventHandler<TaskCompletedEventArgs> TaskCompleted 
+		{
+			add 
+			{
+				lock (mCommandCompletedEventLock) 
+				{ 
+					this.TaskCompletedEventHandler += value;
+				}
+			}
+			remove 
+			{
+				lock (mCommandCompletedEventLock) 
+				{ 
+					this.TaskCompletedEventHandler -= value;
+				}
+			}
+		}
+		
+		protected EventHandler<TaskCompletedEventArgs> TaskCompletedEventHandler;
+		
+		protected virtual void OnTaskCompleted(Process proc, Exception error) 
+		{
+			EventHandler<TaskCompletedEventArgs> handler = TaskCompletedEventHandler;
+			
+			if (handler != null) 
+			{
+				handler(this, new TaskCompletedEventArgs{ Task = proc, Error = error});
+			}
+		}
+		
+		Queue<Process> mQueue = new Queue<Process>();
+
+		public AsyncTaskController()
+		{
+		}
+		
+		public void PutTask(Process proc) 
+		{
+			mQueue.Enqueue(proc);
+			
+			// Only the first enqueued task starts directly; later ones are started from
+			// AsyncCallback when the previous one finishes.
+			if (mQueue.Count == 1)
+			{
+				NextTask();
+			}
+		}
+		
+		void NextTask()
+		{
+			// peek
+			Process task = mQueue.Peek();
+			
+			OnTaskExecuting(task);
+			
+			try 
+			{
+				task.EnableRaisingEvents = true;
+                // Exited fires on a thread-pool thread, so NextTask and the queue are touched from
+                // that thread without locking mQueue.
+                task.Exited += new EventHandler((s, e) => AsyncCallback(null));
+
+				task.Start();
+			}
+			catch(Exception ex) 
+			{
+				// A failed Start completes the task with its error and moves on, so one bad job
+				// does not stall the queue.
+				AsyncCallback(ex);
+			}			
+		}
+		
+		private bool AsyncCallback(Exception ex)
+		{
+			if (mQueue.Count > 0) 
+			{
+				// dequeue
+				Process task = mQueue.Dequeue();
+				OnTaskCompleted(task, ex);
+			}
+
+			// Dequeue happens before this check, so the next head is the next task to run.
+			if (mQueue.Count > 0)
+			{
+				NextTask();
+			}
+			
+			return true;
+		}
+	}
+	
+	class TaskCompletedEventArgs: EventArgs
+	{
+		public Process Task;
+		public Exception Error;
+	}
+	
+	class TaskExecutingEventArgs: EventArgs
+	{
+		public Process Task;	
+	}	
+}
