@@ -1,0 +1,40 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using PDF2XLHotFolder;
+using Xunit;
+
+namespace Tests
+{
+    public class JobTests
+    {
+        private static string NewFolder()
+        {
+            return Directory.CreateTempSubdirectory().FullName;
+        }
+
+        // Messages without the "[time] " that FileLogger puts before each.
+        private static string[] Messages(string file)
+        {
+            return File.ReadAllLines(file).Select(l => l.Substring(l.IndexOf("] ") + 2)).ToArray();
+        }
+
+        [Fact]
+        public void CommandsRunOneAtATimeAndAFailedStartDoesNotStallTheQueue()
+        {
+            string folder = NewFolder();
+
+            // A stalled queue never returns, so wait a bounded time.
+            Task<int> run = Task.Run(() => Program.Main(new[] { folder, "sleep 0.5", "nosuchprogram", "echo two" }));
+            Assert.True(run.Wait(30000));
+            Assert.Equal(0, run.Result);
+
+            string[] lines = Messages(Path.Combine(folder, "log.txt"));
+            Assert.Equal(6, lines.Length);
+            Assert.Equal(new[] { "Executing: sleep 0.5", "Completed: sleep 0.5, exit code 0", "Executing: nosuchprogram" }, lines.Take(3));
+            Assert.StartsWith("Completed: nosuchprogram, error: ", lines[3]);
+            Assert.Contains("No such file or directory", lines[3]);
+            Assert.Equal(new[] { "Executing: echo two", "Completed: echo two, exit code 0" }, lines.Skip(4));
+        }
+    }
+}
