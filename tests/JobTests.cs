@@ -36,5 +36,23 @@ namespace Tests
             Assert.Contains("No such file or directory", lines[3]);
             Assert.Equal(new[] { "Executing: echo two", "Completed: echo two, exit code 0" }, lines.Skip(4));
         }
+
+        [Fact]
+        public void LogRollsOverIntoOldFileAtTheGivenSize()
+        {
+            string folder = NewFolder();
+            FileLogger logger = new FileLogger(folder, 100);
+            string first = new string('a', 40), second = new string('b', 40), third = new string('c', 40);
+
+            logger.Log(first);
+            logger.Log(second);
+            logger.Log(third);
+
+            string old = Assert.Single(Directory.GetFiles(folder, "*.old"));
+            Assert.Matches(@"^log_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.old$", Path.GetFileName(old));
+            Assert.All(File.ReadAllLines(old), l => Assert.Matches(@"^\[[^\]]+\] [ab]{40}$", l));
+            Assert.Equal(new[] { first, second }, Messages(old));
+            Assert.Equal(new[] { third }, Messages(Path.Combine(folder, "log.txt")));
+        }
     }
 }

@@ -9,14 +9,14 @@ namespace PDF2XLHotFolder
         internal const string DATE_TIME_FORMAT = "yyyy-MM-dd_HH:mm:ss";
 
         /// <summary>
-        /// Used as the rollover threshold; the constructor's maxSize argument is not stored, so
-        /// this 1048576-byte default always applies.
+        /// Size in bytes at which log.txt is rolled over; set from the constructor's maxSize.
         /// </summary>
         private readonly long maxSize = 1048576;
 
         public FileLogger(string logPath, long maxSize)
         {
             this.logPath = logPath;
+            this.maxSize = maxSize;
         }
 
         public string FolderPath
