@@ -20,14 +20,14 @@ namespace Tests
         }
 
         [Fact]
-        public void CommandsRunOneAtATimeAndAFailedStartDoesNotStallTheQueue()
+        public async Task CommandsRunOneAtATimeAndAFailedStartDoesNotStallTheQueue()
         {
             string folder = NewFolder();
 
             // A stalled queue never returns, so wait a bounded time.
             Task<int> run = Task.Run(() => Program.Main(new[] { folder, "sleep 0.5", "nosuchprogram", "echo two" }));
-            Assert.True(run.Wait(30000));
-            Assert.Equal(0, run.Result);
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(30000)));
+            Assert.Equal(0, await run);
 
             string[] lines = Messages(Path.Combine(folder, "log.txt"));
             Assert.Equal(6, lines.Length);
