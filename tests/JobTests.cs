@@ -1,6 +1,9 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using HotFinder;
 using PDF2XLHotFolder;
 using Xunit;
 
@@ -35,6 +38,36 @@ namespace Tests
             Assert.StartsWith("Completed: nosuchprogram, error: ", lines[3]);
             Assert.Contains("No such file or directory", lines[3]);
             Assert.Equal(new[] { "Executing: echo two", "Completed: echo two, exit code 0" }, lines.Skip(4));
+        }
+
+        [Fact]
+        public void ATaskQueuedWhileTheLastOneCompletesStartsOnce()
+        {
+            AsyncTaskController controller = new AsyncTaskController();
+            ManualResetEventSlim firstCompleting = new ManualResetEventSlim(), secondCompleted = new ManualResetEventSlim();
+            int executing = 0;
+
+            controller.TaskExecuting += (s, e) => Interlocked.Increment(ref executing);
+            controller.TaskCompleted += (s, e) =>
+            {
+                // The first task's handler is still running when the next task is queued.
+                if (!firstCompleting.IsSet)
+                {
+                    firstCompleting.Set();
+                    Thread.Sleep(200);
+                }
+                else
+                {
+                    secondCompleted.Set();
+                }
+            };
+
+            controller.PutTask(new Process { StartInfo = new ProcessStartInfo("true") });
+            Assert.True(firstCompleting.Wait(10000));
+            controller.PutTask(new Process { StartInfo = new ProcessStartInfo("sleep", "1") });
+
+            Assert.True(secondCompleted.Wait(10000));
+            Assert.Equal(2, executing);
         }
 
         [Fact]

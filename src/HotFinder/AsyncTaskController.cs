@@ -81,13 +81,16 @@ namespace HotFinder
 		
 		public void PutTask(Process proc) 
 		{
-			mQueue.Enqueue(proc);
-			
-			// Only the first enqueued task starts directly; later ones are started from
-			// AsyncCallback when the previous one finishes.
-			if (mQueue.Count == 1)
+			lock (mQueue)
 			{
-				NextTask();
+				mQueue.Enqueue(proc);
+				
+				// Only the first enqueued task starts directly; later ones are started from
+				// AsyncCallback when the previous one finishes.
+				if (mQueue.Count == 1)
+				{
+					NextTask();
+				}
 			}
 		}
 		
@@ -101,8 +104,7 @@ namespace HotFinder
 			try 
 			{
 				task.EnableRaisingEvents = true;
-                // Exited fires on a thread-pool thread, so NextTask and the queue are touched from
-                // that thread without locking mQueue.
+                // Exited fires on a thread-pool thread; AsyncCallback locks mQueue there.
                 task.Exited += new EventHandler((s, e) => AsyncCallback(null));
 
 				task.Start();
@@ -117,17 +119,20 @@ namespace HotFinder
 		
 		private bool AsyncCallback(Exception ex)
 		{
-			if (mQueue.Count > 0) 
+			lock (mQueue)
 			{
-				// dequeue
-				Process task = mQueue.Dequeue();
-				OnTaskCompleted(task, ex);
-			}
+				if (mQueue.Count > 0) 
+				{
+					// dequeue
+					Process task = mQueue.Dequeue();
+					OnTaskCompleted(task, ex);
+				}
 
-			// Dequeue happens before this check, so the next head is the next task to run.
-			if (mQueue.Count > 0)
-			{
-				NextTask();
+				// Dequeue happens before this check, so the next head is the next task to run.
+				if (mQueue.Count > 0)
+				{
+					NextTask();
+				}
 			}
 			
 			return true;
