@@ -10,21 +10,21 @@ namespace HotFinder
 	/// </summary>
 	class AsyncTaskController
 	{
-		Object mLockObject = new Object();
-		Object mCommandCompletedEventLock = new Object();
+		Object mTaskExecutingEventLock = new Object();
+		Object mTaskCompletedEventLock = new Object();
 		
 		public event EventHandler<TaskExecutingEventArgs> TaskExecuting 
 		{
 			add 
 			{
-				lock (mLockObject) 
+				lock (mTaskExecutingEventLock) 
 				{ 
 					this.TaskExecutingEventHandler += value;
 				}
 			}
 			remove 
 			{
-				lock (mLockObject) 
+				lock (mTaskExecutingEventLock) 
 				{ 
 					this.TaskExecutingEventHandler -= value;
 				}
@@ -47,14 +47,14 @@ namespace HotFinder
 		{
 			add 
 			{
-				lock (mCommandCompletedEventLock) 
+				lock (mTaskCompletedEventLock) 
 				{ 
 					this.TaskCompletedEventHandler += value;
 				}
 			}
 			remove 
 			{
-				lock (mCommandCompletedEventLock) 
+				lock (mTaskCompletedEventLock) 
 				{ 
 					this.TaskCompletedEventHandler -= value;
 				}
