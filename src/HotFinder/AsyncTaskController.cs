@@ -96,7 +96,6 @@ namespace HotFinder
 		
 		void NextTask()
 		{
-			// peek
 			Process task = mQueue.Peek();
 			
 			OnTaskExecuting(task);
@@ -104,8 +103,8 @@ namespace HotFinder
 			try 
 			{
 				task.EnableRaisingEvents = true;
-                // Exited fires on a thread-pool thread; AsyncCallback locks mQueue there.
-                task.Exited += new EventHandler((s, e) => AsyncCallback(null));
+				// Exited fires on a thread-pool thread; AsyncCallback locks mQueue there.
+				task.Exited += (s, e) => AsyncCallback(null);
 
 				task.Start();
 			}
@@ -123,7 +122,6 @@ namespace HotFinder
 			{
 				if (mQueue.Count > 0) 
 				{
-					// dequeue
 					Process task = mQueue.Dequeue();
 					OnTaskCompleted(task, ex);
 				}
